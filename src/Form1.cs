@@ -553,6 +553,13 @@ namespace SettingTool
 
 
         }
+
+        private void Form1_Load(object sender, System.EventArgs e)
+        {
+            eventManager = new DNSSDEventManager();
+            eventManager.ServiceFound += new _IDNSSDEvents_ServiceFoundEventHandler(this.ServiceFound);
+            SetNetworkAdapter();
+        }
         #endregion
 
         #region Controller
@@ -934,10 +941,10 @@ namespace SettingTool
                         DeviceMacaddr.Add(DeviceInfo["colMacAddress", i].Value);
 
                         Deviceconnect.SendMessage("exit");
+                        // Counted only for the units that answered.
+                        connectCount = connectCount + 1;
                     }
 
-                    // Counted for every selected row, including ones that failed to connect.
-                    connectCount = connectCount + 1;
                     IsNoneSelect = true;
                 }
             }
