@@ -868,7 +868,7 @@ namespace SettingTool
                             string resulttmp = tmpSplit[0] + tmpSplit[1];
                             lbcrGroupID.Text = resulttmp;
                             DeviceGroup.Add(resulttmp);
-                            Inf.lbError.Visible = false;
+                            Inf.lbError.Visible = isError;
                         }
                         else 
                         {
@@ -922,7 +922,7 @@ namespace SettingTool
                                 int posport = DeviceInfo["colHostName", i].Value.ToString().IndexOf("gateway");
                                 string resulttmp = DeviceInfo["colHostName", i].Value.ToString().Substring(posport + 7, 4);
                                 DeviceGroup.Add(resulttmp);
-                                Inf.lbError.Visible = false;
+                                Inf.lbError.Visible = isError;
                             }
                         }
 
@@ -1183,6 +1183,7 @@ namespace SettingTool
                                 // Clients store the group as their channel selection instead of
                                 // renaming.
                                 Mutliconnect.SendMessage("astparam s ch_select " + txGroupID.Text);
+                                Mutliconnect.WaitFor("/usr/local/bin #");
                                 Mutliconnect.SendMessage("astparam save");
                                 Mutliconnect.WaitFor("/usr/local/bin #");
                                 Mutliconnect.SendMessage("ast_send_event -1 e_reconnect");
@@ -1274,9 +1275,10 @@ namespace SettingTool
             tmReboot.Enabled = false;
         }
         /// <summary>
-        /// Stops Bonjour if it is running or starting and waits up to 60 s for it to stop, then
-        /// starts it and waits up to 60 s for it to run. The 1 s pauses give the service time to
-        /// settle. Any failure, including the service not being installed, only shows a message.
+        /// Stops Bonjour if it is running or starting and waits up to 60 s for it to stop, or only
+        /// waits if it is already stopping, then starts it and waits up to 60 s for it to run. The
+        /// 1 s pauses give the service time to settle. Any failure, including the service not
+        /// being installed, only shows a message.
         /// </summary>
         private void RestartService()
         {
@@ -1289,13 +1291,18 @@ namespace SettingTool
                 //60 秒
                 TimeSpan timeout = TimeSpan.FromMilliseconds(60000);
                 // A service that is already stopped or stopping is not sent Stop again, since Stop
-                // would throw in that state.
+                // would throw in that state. One that is stopping is waited for, since Start would
+                // throw before it has stopped.
                 if (controller.Status != ServiceControllerStatus.Stopped
                     && controller.Status != ServiceControllerStatus.StopPending)
                 {
                     controller.Stop();
                     controller.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
                     Thread.Sleep(1000);
+                }
+                else if (controller.Status == ServiceControllerStatus.StopPending)
+                {
+                    controller.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
                 }
                 // 重啟並啟動服務
                 controller.Start();

@@ -166,55 +166,60 @@ namespace SettingTool
             {
                 //Get the file name for writing file
                 System.IO.StreamWriter sw = new System.IO.StreamWriter(saveFileDialog1.FileName);
-                //Pass the header text to a string
-                string rowtext = "";
-                //get all the header text from datagridview
-                for (int i = 1; i < GrInformation.Columns.Count + 1; i++)
+                try
                 {
-                    // The header line follows the grid's column order, which is MAC, IP, host
-                    // name, baud rate, group. With five columns this gives four commas.
-                    if (rowtext == "")
+                    //Pass the header text to a string
+                    string rowtext = "";
+                    //get all the header text from datagridview
+                    for (int i = 1; i < GrInformation.Columns.Count + 1; i++)
                     {
-                        //the first header will no comma(,) needed
-                        rowtext = GrInformation.Columns[i - 1].HeaderText;
-                    }
-                    else
-                    {
-                        //cancanate next header
-                        rowtext = rowtext + "," + GrInformation.Columns[i - 1].HeaderText;
-                    }
-                }
-                //write the text into file
-                sw.WriteLine(rowtext);
-                // Every row in the grid is written, since users cannot add rows and no blank
-                // new-row line exists. Each row becomes one line with the same column order as the
-                // header.
-                for (int i = 0; i < (GrInformation.Rows.Count ); i++)
-                {
-                    //clear the text
-                    string str = "";
-                    for (int j = 0; j < GrInformation.Rows[i].Cells.Count; j++)
-                    {
-                        // An empty string marks the first cell, so a cell whose text is empty also
-                        // gets no leading comma. For example, cells "", "A" give "A" rather than
-                        // ",A".
-                        if (str == "")
+                        // The header line follows the grid's column order, which is MAC, IP, host
+                        // name, baud rate, group. With five columns this gives four commas.
+                        if (rowtext == "")
                         {
-                            //the first value will no comma(,) needed
-                            str = GrInformation.Rows[i].Cells[j].Value.ToString();
+                            //the first header will no comma(,) needed
+                            rowtext = GrInformation.Columns[i - 1].HeaderText;
                         }
                         else
                         {
-                            //cancanate next value and separate with comma(,)
-                            str = str + "," + GrInformation.Rows[i].Cells[j].Value.ToString();
+                            //cancanate next header
+                            rowtext = rowtext + "," + GrInformation.Columns[i - 1].HeaderText;
                         }
                     }
-                    // Values are joined as they are, so a value containing a comma adds an extra
-                    // field to that line.
-                    sw.WriteLine(str);
+                    //write the text into file
+                    sw.WriteLine(rowtext);
+                    // Every row in the grid is written, since users cannot add rows and no blank
+                    // new-row line exists. Each row becomes one line with the same column order as the
+                    // header.
+                    for (int i = 0; i < (GrInformation.Rows.Count ); i++)
+                    {
+                        //clear the text
+                        string str = "";
+                        for (int j = 0; j < GrInformation.Rows[i].Cells.Count; j++)
+                        {
+                            // Only the first cell has no leading comma, so an empty cell still keeps
+                            // its column. For example, cells "", "A" give ",A".
+                            if (j == 0)
+                            {
+                                //the first value will no comma(,) needed
+                                str = GrInformation.Rows[i].Cells[j].Value.ToString();
+                            }
+                            else
+                            {
+                                //cancanate next value and separate with comma(,)
+                                str = str + "," + GrInformation.Rows[i].Cells[j].Value.ToString();
+                            }
+                        }
+                        // Values are joined as they are, so a value containing a comma adds an extra
+                        // field to that line.
+                        sw.WriteLine(str);
+                    }
                 }
-                //close the stream
-                sw.Close();
+                finally
+                {
+                    //close the stream
+                    sw.Close();
+                }
             }
         }
 
