@@ -783,7 +783,7 @@ namespace SettingTool
                 Inf = new InformationForm();
             }
 
-            bool IsNoneSelect = false;
+            bool IsAnySelected = false;
             int connectCount = 0;
             // All per-device lists are cleared together so that index i lines up across them for
             // this pass.
@@ -919,8 +919,8 @@ namespace SettingTool
                                 // A gateway's hostname_id is set to the four-digit group, so the
                                 // four characters right after "gateway" in its host name are taken
                                 // as the group.
-                                int posport = DeviceInfo["colHostName", i].Value.ToString().IndexOf("gateway");
-                                string resulttmp = DeviceInfo["colHostName", i].Value.ToString().Substring(posport + 7, 4);
+                                int posGateway = DeviceInfo["colHostName", i].Value.ToString().IndexOf("gateway");
+                                string resulttmp = DeviceInfo["colHostName", i].Value.ToString().Substring(posGateway + 7, 4);
                                 DeviceGroup.Add(resulttmp);
                                 Inf.lbError.Visible = isError;
                             }
@@ -945,7 +945,7 @@ namespace SettingTool
                         connectCount = connectCount + 1;
                     }
 
-                    IsNoneSelect = true;
+                    IsAnySelected = true;
                 }
             }
 
@@ -961,7 +961,7 @@ namespace SettingTool
                 Inf.GrInformation["GroupID", i].Value = DeviceGroup[i].ToString();
             }
             // The window is shown only if at least one row was selected.
-            if (IsNoneSelect)
+            if (IsAnySelected)
             {
                 // Each grid row is 25 pixels, with one extra row for the header. The window adds
                 // 120 pixels of frame, and the error label sits 60 pixels above the bottom.
