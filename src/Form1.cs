@@ -53,7 +53,7 @@ namespace SettingTool
         private System.Windows.Forms.Button btnDisconnect;
 
         private scottp.Net.Comm.Telnet Deviceconnect;
-        private scottp.Net.Comm.Telnet Mutliconnect;
+        private scottp.Net.Comm.Telnet Multiconnect;
         private System.Windows.Forms.DataGridViewCheckBoxColumn colSelect;
         private System.Windows.Forms.DataGridViewTextBoxColumn colMacAddress;
         private System.Windows.Forms.DataGridViewTextBoxColumn colHostName;
@@ -987,21 +987,21 @@ namespace SettingTool
                 if (Convert.ToBoolean(DeviceInfo["colSelect", i].Value))
                 {
                     string tmp = DeviceInfo["colHostName", i].Value.ToString() + ".local";
-                    Mutliconnect = new scottp.Net.Comm.Telnet(tmp, 24, 5);
-                    if (Mutliconnect.Connect())
+                    Multiconnect = new scottp.Net.Comm.Telnet(tmp, 24, 5);
+                    if (Multiconnect.Connect())
                     {
-                        Mutliconnect.WaitFor("login:");		//等到login提示出現
-                        Mutliconnect.SendMessage("root");		//送出字串
-                        Mutliconnect.WaitFor("#");
-                        Mutliconnect.SendMessage("cd /usr/local/bin");
-                        Mutliconnect.WaitFor("/usr/local/bin #");
-                        Mutliconnect.SendMessage("reset_to_default.sh");
+                        Multiconnect.WaitFor("login:");		//等到login提示出現
+                        Multiconnect.SendMessage("root");		//送出字串
+                        Multiconnect.WaitFor("#");
+                        Multiconnect.SendMessage("cd /usr/local/bin");
+                        Multiconnect.WaitFor("/usr/local/bin #");
+                        Multiconnect.SendMessage("reset_to_default.sh");
                         // The reset script is awaited until it prints "done" before the settings
                         // are saved.
-                        Mutliconnect.WaitFor("done");
-                        Mutliconnect.SendMessage("astparam save");
-                        Mutliconnect.WaitFor("/usr/local/bin #");
-                        Mutliconnect.SendMessage("exit");
+                        Multiconnect.WaitFor("done");
+                        Multiconnect.SendMessage("astparam save");
+                        Multiconnect.WaitFor("/usr/local/bin #");
+                        Multiconnect.SendMessage("exit");
                     }
                 }
             }
@@ -1019,15 +1019,15 @@ namespace SettingTool
                 if (Convert.ToBoolean(DeviceInfo["colSelect", i].Value))
                 {
                     string tmp = DeviceInfo["colHostName", i].Value.ToString() + ".local";
-                    Mutliconnect = new scottp.Net.Comm.Telnet(tmp, 24, 5);
-                    if (Mutliconnect.Connect())
+                    Multiconnect = new scottp.Net.Comm.Telnet(tmp, 24, 5);
+                    if (Multiconnect.Connect())
                     {
-                        Mutliconnect.WaitFor("login:");		//等到login提示出現
-                        Mutliconnect.SendMessage("root");		//送出字串
-                        Mutliconnect.WaitFor("#");
-                        Mutliconnect.SendMessage("cd /usr/local/bin");
-                        Mutliconnect.WaitFor("/usr/local/bin #");
-                        Mutliconnect.SendMessage("reboot");
+                        Multiconnect.WaitFor("login:");		//等到login提示出現
+                        Multiconnect.SendMessage("root");		//送出字串
+                        Multiconnect.WaitFor("#");
+                        Multiconnect.SendMessage("cd /usr/local/bin");
+                        Multiconnect.WaitFor("/usr/local/bin #");
+                        Multiconnect.SendMessage("reboot");
                     }
                 }
             }
@@ -1064,25 +1064,25 @@ namespace SettingTool
                 if (Convert.ToBoolean(DeviceInfo["colSelect", i].Value))
                 {
                     string tmp = DeviceInfo["colHostName", i].Value.ToString() + ".local";
-                    Mutliconnect = new scottp.Net.Comm.Telnet(tmp, 24, 5);
-                    if (Mutliconnect.Connect())
+                    Multiconnect = new scottp.Net.Comm.Telnet(tmp, 24, 5);
+                    if (Multiconnect.Connect())
                     {
-                        Mutliconnect.WaitFor("login:");		//等到login提示出現
-                        Mutliconnect.SendMessage("root");		//送出字串
-                        Mutliconnect.WaitFor("#");
+                        Multiconnect.WaitFor("login:");		//等到login提示出現
+                        Multiconnect.SendMessage("root");		//送出字串
+                        Multiconnect.WaitFor("#");
                         //------------
-                        Mutliconnect.SendMessage("cd /usr/local/bin");
-                        Mutliconnect.WaitFor("/usr/local/bin #");
+                        Multiconnect.SendMessage("cd /usr/local/bin");
+                        Multiconnect.WaitFor("/usr/local/bin #");
                         //------------
-                        Mutliconnect.SendMessage("astparam s s0_baudrate " + cbBaudrate.Items[cbBaudrate.SelectedIndex].ToString() + "-8n1");
-                        Mutliconnect.WaitFor("/usr/local/bin #");
-                        Mutliconnect.SendMessage("astparam save");
-                        Mutliconnect.WaitFor("/usr/local/bin #");
+                        Multiconnect.SendMessage("astparam s s0_baudrate " + cbBaudrate.Items[cbBaudrate.SelectedIndex].ToString() + "-8n1");
+                        Multiconnect.WaitFor("/usr/local/bin #");
+                        Multiconnect.SendMessage("astparam save");
+                        Multiconnect.WaitFor("/usr/local/bin #");
                         //------------
                         
                         lbcrRate.Text = cbBaudrate.Items[cbBaudrate.SelectedIndex].ToString();
                         //------------
-                        Mutliconnect.SendMessage("exit");
+                        Multiconnect.SendMessage("exit");
                     }
                 }
             }
@@ -1125,15 +1125,15 @@ namespace SettingTool
                     {
                         string tmp = DeviceInfo["colHostName", i].Value.ToString() + ".local";
                         ConnectNowDevice = DeviceInfo["colHostName", i].Value.ToString();
-                        Mutliconnect = new scottp.Net.Comm.Telnet(tmp, 24, 5);
-                        if (Mutliconnect.Connect())
+                        Multiconnect = new scottp.Net.Comm.Telnet(tmp, 24, 5);
+                        if (Multiconnect.Connect())
                         {
-                            Mutliconnect.WaitFor("login:");		//等到login提示出現
-                            Mutliconnect.SendMessage("root");		//送出字串
-                            Mutliconnect.WaitFor("#");
+                            Multiconnect.WaitFor("login:");		//等到login提示出現
+                            Multiconnect.SendMessage("root");		//送出字串
+                            Multiconnect.WaitFor("#");
                             //------------
-                            Mutliconnect.SendMessage("cd /usr/local/bin");
-                            Mutliconnect.WaitFor("/usr/local/bin #");
+                            Multiconnect.SendMessage("cd /usr/local/bin");
+                            Multiconnect.WaitFor("/usr/local/bin #");
                             //------------
                             //------------
                             //是gw  不需重置 Client
@@ -1143,55 +1143,55 @@ namespace SettingTool
                                 // The link is stopped before the multicast address changes, then
                                 // e_reconnect is sent after the save so the unit rejoins with the
                                 // new group.
-                                Mutliconnect.SendMessage("ast_send_event -1 e_stop_link");
-                                Mutliconnect.WaitFor("/usr/local/bin #");
+                                Multiconnect.SendMessage("ast_send_event -1 e_stop_link");
+                                Multiconnect.WaitFor("/usr/local/bin #");
                                 // The first digit becomes the third octet and the last three
                                 // become the fourth, so 1101 becomes 225.0.1.101. The readback in
                                 // btnLinktoDevice_Click depends on this layout.
-                                Mutliconnect.SendMessage("astparam s multicast_ip 225.0." + txGroupID.Text.Substring(0, 1) + "." + txGroupID.Text.Substring(1, 3));
-                                Mutliconnect.WaitFor("/usr/local/bin #");
+                                Multiconnect.SendMessage("astparam s multicast_ip 225.0." + txGroupID.Text.Substring(0, 1) + "." + txGroupID.Text.Substring(1, 3));
+                                Multiconnect.WaitFor("/usr/local/bin #");
                                 // Only gateways get a new hostname_id. Their host name then
                                 // carries the group, which the readback takes from after
                                 // "gateway".
-                                Mutliconnect.SendMessage("astparam s hostname_id " + txGroupID.Text);
-                                Mutliconnect.WaitFor("/usr/local/bin #");
-                                Mutliconnect.SendMessage("ast_send_event -1 e_chg_hostname");
-                                Mutliconnect.WaitFor("/usr/local/bin #");
-                                Mutliconnect.SendMessage("astparam s reset_ch_on_boot n");
-                                Mutliconnect.WaitFor("/usr/local/bin #");
-                                Mutliconnect.SendMessage("astparam save");
-                                Mutliconnect.WaitFor("/usr/local/bin #");
-                                Mutliconnect.SendMessage("ast_send_event -1 e_reconnect");
-                                Mutliconnect.WaitFor("/usr/local/bin #");
-                                Mutliconnect.SendMessage("astparam save");
-                                Mutliconnect.WaitFor("/usr/local/bin #");
+                                Multiconnect.SendMessage("astparam s hostname_id " + txGroupID.Text);
+                                Multiconnect.WaitFor("/usr/local/bin #");
+                                Multiconnect.SendMessage("ast_send_event -1 e_chg_hostname");
+                                Multiconnect.WaitFor("/usr/local/bin #");
+                                Multiconnect.SendMessage("astparam s reset_ch_on_boot n");
+                                Multiconnect.WaitFor("/usr/local/bin #");
+                                Multiconnect.SendMessage("astparam save");
+                                Multiconnect.WaitFor("/usr/local/bin #");
+                                Multiconnect.SendMessage("ast_send_event -1 e_reconnect");
+                                Multiconnect.WaitFor("/usr/local/bin #");
+                                Multiconnect.SendMessage("astparam save");
+                                Multiconnect.WaitFor("/usr/local/bin #");
                                 lbcrGroupID.Text = txGroupID.Text;
                                 // The unit reboots right after the save, so no exit is sent and
                                 // the session ends with the reboot.
-                                Mutliconnect.SendMessage("reboot");
+                                Multiconnect.SendMessage("reboot");
                             }//------------
                             //是client 需重置  不需重置 HostName
                             //------------
                             else 
                             {
-                                Mutliconnect.SendMessage("ast_send_event -1 e_stop_link");
-                                Mutliconnect.WaitFor("/usr/local/bin #");
-                                Mutliconnect.SendMessage("astparam s multicast_ip 225.0." + txGroupID.Text.Substring(0, 1) + "." + txGroupID.Text.Substring(1, 3));
-                                Mutliconnect.WaitFor("/usr/local/bin #");
-                                Mutliconnect.SendMessage("astparam s reset_ch_on_boot n");
-                                Mutliconnect.WaitFor("/usr/local/bin #");
+                                Multiconnect.SendMessage("ast_send_event -1 e_stop_link");
+                                Multiconnect.WaitFor("/usr/local/bin #");
+                                Multiconnect.SendMessage("astparam s multicast_ip 225.0." + txGroupID.Text.Substring(0, 1) + "." + txGroupID.Text.Substring(1, 3));
+                                Multiconnect.WaitFor("/usr/local/bin #");
+                                Multiconnect.SendMessage("astparam s reset_ch_on_boot n");
+                                Multiconnect.WaitFor("/usr/local/bin #");
                                 // Clients store the group as their channel selection instead of
                                 // renaming.
-                                Mutliconnect.SendMessage("astparam s ch_select " + txGroupID.Text);
-                                Mutliconnect.WaitFor("/usr/local/bin #");
-                                Mutliconnect.SendMessage("astparam save");
-                                Mutliconnect.WaitFor("/usr/local/bin #");
-                                Mutliconnect.SendMessage("ast_send_event -1 e_reconnect");
-                                Mutliconnect.WaitFor("/usr/local/bin #");
-                                Mutliconnect.SendMessage("astparam save");
-                                Mutliconnect.WaitFor("/usr/local/bin #");
+                                Multiconnect.SendMessage("astparam s ch_select " + txGroupID.Text);
+                                Multiconnect.WaitFor("/usr/local/bin #");
+                                Multiconnect.SendMessage("astparam save");
+                                Multiconnect.WaitFor("/usr/local/bin #");
+                                Multiconnect.SendMessage("ast_send_event -1 e_reconnect");
+                                Multiconnect.WaitFor("/usr/local/bin #");
+                                Multiconnect.SendMessage("astparam save");
+                                Multiconnect.WaitFor("/usr/local/bin #");
                                 lbcrGroupID.Text = txGroupID.Text;
-                                Mutliconnect.SendMessage("reboot");
+                                Multiconnect.SendMessage("reboot");
                             }
                         }
                     }
