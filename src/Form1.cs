@@ -6,8 +6,6 @@ using System.Management;
 using System.ServiceProcess;
 using System.Threading;
 
-using System.Security.AccessControl;
-
 namespace SettingTool
 {
     public partial class Form1 : System.Windows.Forms.Form
@@ -92,7 +90,7 @@ namespace SettingTool
                 bool equals = false;
                 if (other != null)
                 {
-                    if ((object)this == other)
+                    if (this == other)
                     {
                         equals = true;
                     }
@@ -535,9 +533,6 @@ namespace SettingTool
             //如果不存在
             if (result == true)
             {
-                //建立一個 MutexSecurity 
-                MutexSecurity mSec = new MutexSecurity();
-
                 //產生一個新的 Mutex
                 m = new Mutex(true, "SettingTool_MUX");
             }
@@ -710,11 +705,10 @@ namespace SettingTool
 
             //input
             //===================================
-            string tmp = serviceName;
             // The service name is expected to be "<host> <mac...>": the part before the first
             // space is the host name and the next part is the MAC address. A name with no space
             // makes tmpSplit[1] throw.
-            string[] tmpSplit = tmp.Split(' ');
+            string[] tmpSplit = serviceName.Split(' ');
             DeviceInfo.Rows.Add();
             DeviceInfo["colHostName", DeviceCount].Value = tmpSplit[0];
             DeviceInfo["colMacAddress", DeviceCount].Value = tmpSplit[1];
